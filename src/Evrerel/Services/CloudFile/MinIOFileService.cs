@@ -93,11 +93,11 @@ namespace Evrerel.Services.CloudFile
         {
             // Unlike GetObjectAsync, no not-found translation is done here; SDK exceptions reach
             // the caller as they are.
-            var o = new GetObjectArgs()
+            var args = new GetObjectArgs()
                        .WithBucket(bucketName)
                        .WithObject(objectName)
                        .WithCallbackStream(callback);
-            return minioClient.GetObjectAsync(o);
+            return minioClient.GetObjectAsync(args);
         }
 
         /// <summary>

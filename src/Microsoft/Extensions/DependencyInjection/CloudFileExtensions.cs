@@ -26,9 +26,9 @@ namespace Microsoft.Extensions.DependencyInjection
         {
             // The delegate fills a fresh option object with the same defaults, including UseSSL
             // false.
-            var o = new CloudFileOption();
-            option(o);
-            return services.AddCloudFileService(o);
+            var cloudFileOption = new CloudFileOption();
+            option(cloudFileOption);
+            return services.AddCloudFileService(cloudFileOption);
         }
     }
 }
