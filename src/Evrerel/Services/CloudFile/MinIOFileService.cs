@@ -70,14 +70,12 @@ namespace Evrerel.Services.CloudFile
             catch (BucketNotFoundException)
             {
                 _logger.LogWarning("Bucket不存在: {Bucket}", bucketName);
-                var msg = $"Bucket不存在: {bucketName}";
-                throw new Exception(msg);
+                throw new Exception($"Bucket不存在: {bucketName}");
             }
             catch (ObjectNotFoundException)
             {
                 _logger.LogWarning("对象不存在: {Bucket}/{Object}", bucketName, objectName);
-                var msg = $"对象不存在: {bucketName}/{objectName}";
-                throw new Exception(msg);
+                throw new Exception($"对象不存在: {bucketName}/{objectName}");
             }
         }
 
@@ -156,8 +154,7 @@ namespace Evrerel.Services.CloudFile
             catch (ObjectNotFoundException)
             {
                 _logger.LogWarning("对象不存在: {Bucket}/{Object}", bucketName, objectName);
-                var msg = $"对象不存在: {bucketName}/{objectName}";
-                throw new Exception(msg);
+                throw new Exception($"对象不存在: {bucketName}/{objectName}");
             }
         }
 
